@@ -47,10 +47,12 @@ namespace JallaRel
                 // Migrare bilingvă istoric (pentru DB-uri deja existente)
                 try
                 {
-                    // Both columns share one try: if ActionEn already exists the first statement
-                    // throws and ActionFr is never attempted, so a database holding only ActionEn
-                    // stays without ActionFr.
                     context.Database.ExecuteSqlRaw("ALTER TABLE Logs ADD COLUMN ActionEn TEXT;");
+                }
+                catch { }
+
+                try
+                {
                     context.Database.ExecuteSqlRaw("ALTER TABLE Logs ADD COLUMN ActionFr TEXT;");
                 }
                 catch { }

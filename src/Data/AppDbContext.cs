@@ -16,9 +16,10 @@ namespace JallaRel.Data
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             // The database file sits next to the executable, so every context instance opens the
-            // same file.
+            // same file. Without pooling, disposing the context closes the file, so backup and
+            // restore can copy it.
             var dbPath = Path.Combine(AppContext.BaseDirectory, "ifdeposit_v2.db");
-            optionsBuilder.UseSqlite($"Data Source={dbPath}");
+            optionsBuilder.UseSqlite($"Data Source={dbPath};Pooling=False");
         }
     }
 }
