@@ -41,8 +41,9 @@ namespace JallaRel.Tests
             Assert.Equal("Enregistrer", Translator.Get("Salvează", "Save", "Enregistrer"));
             Assert.Equal("Produs Adăugat", log.DisplayAction);
 
-            LanguageManager.Instance.ChangeLanguage("ro");
+            LanguageManager.Instance.ChangeLanguage("de");
             Assert.Equal("Salvează", Translator.Get("Salvează", "Save", "Enregistrer"));
+            Assert.Equal("Produs Adăugat", log.DisplayAction);
         }
 
         [Fact]
