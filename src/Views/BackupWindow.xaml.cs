@@ -34,8 +34,8 @@ namespace JallaRel.Views
                     if (File.Exists(dialog.FileName))
                         File.Delete(dialog.FileName);
 
-                    // The database file is read while the app still has it open; only the main
-                    // file is copied, so changes still held in SQLite side files are not included.
+                    // Only the main database file is copied, so changes still held in SQLite side
+                    // files are not included.
                     using (FileStream zipToOpen = new FileStream(dialog.FileName, FileMode.Create))
                     {
                         using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Create))
