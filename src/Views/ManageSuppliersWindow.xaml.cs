@@ -96,6 +96,7 @@ namespace JallaRel.Views
                         var entity = db.Suppliers.Find(supplier.Id);
                         if (entity != null)
                         {
+                            db.Products.Where(p => p.SupplierId == entity.Id).ToList();
                             db.Suppliers.Remove(entity);
                             db.SaveChanges();
                             Services.LogService.Log("Furnizor Șters", "Supplier Deleted", "Fournisseur Supprimé", supplier.Name ?? "", "Info");
