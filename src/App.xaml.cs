@@ -100,6 +100,16 @@ namespace JallaRel
                     context.Database.ExecuteSqlRaw("ALTER TABLE Shelves ADD COLUMN Capacity INTEGER DEFAULT 0;");
                 }
                 catch { }
+
+                // Accounts saved before passwords were hashed keep their password as typed; it is
+                // replaced by its hash, so they log in as before.
+                try
+                {
+                    foreach (var user in context.Users.Where(u => !u.PasswordHash.StartsWith(Services.PasswordHasher.Prefix)).ToList())
+                        user.PasswordHash = Services.PasswordHasher.Hash(user.PasswordHash);
+                    context.SaveChanges();
+                }
+                catch { }
             }
         }
     }

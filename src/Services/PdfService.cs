@@ -60,10 +60,10 @@ namespace JallaRel.Services
             string logoPath = System.IO.Path.Combine(baseDir, "resource", "jallaRel.png");
             if (!System.IO.File.Exists(logoPath))
             {
-                string? currentSearchDir = baseDir;
-                // Otherwise checks up to four levels up from the base directory and stops early at
-                // the root; if nothing is found, logoPath points at a missing file and the header
-                // falls back to text.
+                string? currentSearchDir = baseDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                // Otherwise checks the base directory (without its trailing separator) and up to
+                // three levels above it, and stops early at the root; if nothing is found, logoPath
+                // points at a missing file and the header falls back to text.
                 for (int i = 0; i < 4; i++)
                 {
                     string candidate = System.IO.Path.Combine(currentSearchDir, "resource", "jallaRel.png");

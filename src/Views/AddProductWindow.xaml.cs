@@ -76,11 +76,14 @@ namespace JallaRel.Views
                 // copied file with no product pointing to it.
                 string savedImageName = ImageManager.SaveImageLocal(TxtImagePath.Text);
 
-                // An empty code becomes "PRD-" plus the first four hex digits of a new GUID, e.g.
-                // "PRD-3F9A"; only 65,536 such codes exist and nothing here checks for duplicates.
+                // An empty code becomes "PRD-" plus the first eight hex digits of a new GUID, e.g.
+                // "PRD-3F9A0C21", drawn again while another product already has it.
+                string code = TxtCode.Text.Trim();
+                while (string.IsNullOrWhiteSpace(TxtCode.Text) && (code == "" || context.Products.Any(p => p.Code == code)))
+                    code = "PRD-" + Guid.NewGuid().ToString().Substring(0, 8).ToUpper();
                 var newProduct = new Product
                 {
-                    Code = string.IsNullOrWhiteSpace(TxtCode.Text) ? "PRD-" + Guid.NewGuid().ToString().Substring(0, 4).ToUpper() : TxtCode.Text.Trim(),
+                    Code = code,
                     Name = TxtName.Text,
                     Description = TxtDescription.Text,
                     Quantity = qty,

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Windows;
 using Microsoft.Win32;
+using Microsoft.Data.Sqlite;
 using JallaRel.Services;
 
 namespace JallaRel.Views
@@ -34,8 +35,6 @@ namespace JallaRel.Views
                     if (File.Exists(dialog.FileName))
                         File.Delete(dialog.FileName);
 
-                    // Only the main database file is copied, so changes still held in SQLite side
-                    // files are not included.
                     using (FileStream zipToOpen = new FileStream(dialog.FileName, FileMode.Create))
                     {
                         using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Create))
@@ -43,7 +42,17 @@ namespace JallaRel.Views
                             // Adăugăm DB SQlite
                             if (File.Exists(dbPath))
                             {
-                                archive.CreateEntryFromFile(dbPath, "ifdeposit_v2.db");
+                                // SQLite's online backup copies every committed page, also those
+                                // still held in the side files, into a snapshot that is archived.
+                                string snapshot = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+                                using (var live = new SqliteConnection($"Data Source={dbPath};Pooling=False"))
+                                using (var copy = new SqliteConnection($"Data Source={snapshot};Pooling=False"))
+                                {
+                                    live.Open();
+                                    live.BackupDatabase(copy);
+                                }
+                                archive.CreateEntryFromFile(snapshot, "ifdeposit_v2.db");
+                                File.Delete(snapshot);
                             }
 
                             // Adăugăm folderul cu imagini
@@ -86,7 +95,11 @@ namespace JallaRel.Views
                     if (dialog.ShowDialog() == true)
                     {
                         // Entries are applied in archive order and each overwrites its target;
-                        // current pictures missing from the archive stay in place.
+                        // current pictures missing from the archive stay in place. The database is
+                        // extracted beside the live file and put in its place only once every
+                        // entry is out, so a failed extraction leaves the current data as it was.
+                        string restoredDb = dbPath + ".restore";
+                        File.Delete(restoredDb);
                         using (ZipArchive archive = ZipFile.OpenRead(dialog.FileName))
                         {
                             if (!Directory.Exists(imgFolder))
@@ -96,11 +109,9 @@ namespace JallaRel.Views
                             {
                                 if (entry.FullName == "ifdeposit_v2.db")
                                 {
-                                    // The live database file is overwritten while the app is
-                                    // running, which is why the app shuts down right after.
-                                    entry.ExtractToFile(dbPath, true);
+                                    entry.ExtractToFile(restoredDb, true);
                                 }
-                                else if (entry.FullName.StartsWith("img/"))
+                                else if (entry.FullName.StartsWith("img/") && entry.Name != "")
                                 {
                                     // Only the entry's file name is used, so nested paths under
                                     // img/ all end up flat in one folder.
@@ -108,6 +119,15 @@ namespace JallaRel.Views
                                     entry.ExtractToFile(destPath, true);
                                 }
                             }
+                        }
+                        if (File.Exists(restoredDb))
+                        {
+                            // The live database file is overwritten while the app is running, which
+                            // is why the app shuts down right after; its side files belong to the old
+                            // data and would be applied to the restored file, so they go first.
+                            File.Delete(dbPath + "-wal");
+                            File.Delete(dbPath + "-shm");
+                            File.Move(restoredDb, dbPath, true);
                         }
                         
                         // This log entry is written after the overwrite, so it goes into the

@@ -185,9 +185,12 @@ namespace JallaRel.Views
                                         }
                                     }
 
+                                    string code = cod;
+                                    while (string.IsNullOrWhiteSpace(cod) && (string.IsNullOrWhiteSpace(code) || db.Products.Local.Any(p => p.Code == code) || db.Products.Any(p => p.Code == code)))
+                                        code = "PRD-EX-" + Guid.NewGuid().ToString().Substring(0, 8);
                                     var product = new Models.Product
                                     {
-                                        Code = string.IsNullOrWhiteSpace(cod) ? "PRD-EX-" + Guid.NewGuid().ToString().Substring(0, 4) : cod,
+                                        Code = code,
                                         Name = nume,
                                         Price = pret,
                                         Quantity = cant,

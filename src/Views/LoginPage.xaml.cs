@@ -115,8 +115,8 @@ namespace JallaRel.Views
 
             using (var db = new AppDbContext())
             {
-                var user = db.Users.FirstOrDefault(u => u.Username == rawUsername && u.PasswordHash == TxtPassword.Password);
-                if (user != null)
+                var user = db.Users.FirstOrDefault(u => u.Username == rawUsername);
+                if (user != null && PasswordHasher.Verify(TxtPassword.Password, user.PasswordHash))
                 {
                     if (ChkRemember.IsChecked == true) SecureStorage.SaveAccount(rawUsername, TxtPassword.Password);
                     NavigationService!.Navigate(new DashboardPage(user));

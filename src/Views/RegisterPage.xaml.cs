@@ -40,7 +40,7 @@ namespace JallaRel.Views
                 var newUser = new User
                 {
                     Username = TxtUsername.Text,
-                    PasswordHash = TxtPassword.Password,
+                    PasswordHash = Services.PasswordHasher.Hash(TxtPassword.Password),
                     Role = assignedRole
                 };
 

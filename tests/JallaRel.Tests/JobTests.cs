@@ -28,6 +28,19 @@ namespace JallaRel.Tests
         }
 
         [Fact]
+        public void Accounts_KeepASaltedHashThatOnlyTheRightPasswordMatches()
+        {
+            var ana = new User { Username = "ana", PasswordHash = PasswordHasher.Hash("parola-secreta") };
+            var ion = new User { Username = "ion", PasswordHash = PasswordHasher.Hash("parola-secreta") };
+
+            Assert.DoesNotContain("parola-secreta", ana.PasswordHash);
+            Assert.NotEqual(ana.PasswordHash, ion.PasswordHash);
+            Assert.True(PasswordHasher.Verify("parola-secreta", ana.PasswordHash));
+            Assert.False(PasswordHasher.Verify("Parola-secreta", ana.PasswordHash));
+            Assert.False(PasswordHasher.Verify("parola-secreta", "parola-secreta"));
+        }
+
+        [Fact]
         public void Language_IsSavedAndFollowedByTextsAndLogActions()
         {
             var log = new MovementLog { Action = "Produs Adăugat", ActionEn = "Product Added" };
